@@ -127,7 +127,7 @@ namespace client
             this.Name = "login";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "短信通";
-            this.Load += new System.EventHandler(this.login_Load);
+            this.Load += new System.EventHandler(this.frmLogin_Load);
             this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.login_MouseUp);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.login_MouseDown);
             this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.login_MouseMove);
