@@ -43,6 +43,7 @@ namespace zennevio
 
                 string htmlContent = reader.ReadToEnd();
                 cookie = webres.Headers.Get("Set-Cookie");
+                webres.Close();
                 //由于部分网站限制了频繁访问(通过IP实现)，所以读取时可能会出问题；
                 //解决办法：首先判断此次读取的HTML是否完整，如果不完整则重新读取。
                 if (IsFrequentAccess(htmlContent))
@@ -201,6 +202,7 @@ namespace zennevio
 
 
             outcookie = httpWReq.CookieContainer.GetCookieHeader(new Uri(posturl));
+            response.Close();
 
 
 
@@ -238,6 +240,7 @@ namespace zennevio
             sr = new StreamReader(wr.GetResponseStream(), Encoding.GetEncoding("gb2312"));
 
             strResult = sr.ReadToEnd();
+            wr.Close();
 
             return strResult;
 
