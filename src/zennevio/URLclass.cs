@@ -58,7 +58,7 @@ namespace zennevio
             }
             catch (Exception ex)
             {
-                FileStream fs = new FileStream(Application.StartupPath.ToString() + "错误GetHtml3时间：[" + System.DateTime.Now.ToString().Replace(":", "-") + "].txt", FileMode.Create);
+                FileStream fs = new FileStream(Path.Combine(Application.StartupPath, "错误GetHtml3时间：[" + System.DateTime.Now.ToString().Replace(":", "-").Replace("/", "-") + "].txt"), FileMode.Create);
                 StreamWriter sw = new StreamWriter(fs);
 
                 sw.WriteLine("错误GetHtml3原因：" + ex.Message + "错误GetHtml3时间：" + System.DateTime.Now.ToString());
@@ -125,7 +125,7 @@ namespace zennevio
             catch (Exception ex)
             {
                 htmlContent = "";                
-                FileStream fs = new FileStream(Application.StartupPath.ToString()+"错误GetHtml1时间：[" + System.DateTime.Now.ToString().Replace(":", "-") + "].txt", FileMode.Create);
+                FileStream fs = new FileStream(Path.Combine(Application.StartupPath, "错误GetHtml1时间：[" + System.DateTime.Now.ToString().Replace(":", "-").Replace("/", "-") + "].txt"), FileMode.Create);
                 StreamWriter sw = new StreamWriter(fs);
                 
                 sw.WriteLine("错误GetHtml1原因：" + ex.Message + "错误GetHtml1时间：" + System.DateTime.Now.ToString());
