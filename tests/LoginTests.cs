@@ -1,6 +1,7 @@
 using System;
-using System.Linq;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
@@ -9,9 +10,22 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class LoginTests : IDisposable
+// Starts the portal stand-in on a free loopback port and sends the program's requests to it.
+public class PortalFixture
+{
+    public readonly portal.Portal Portal = new portal.Portal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.txt"), 0);
+    public PortalFixture() { WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Portal.Port); }
+}
+
+public class LoginTests : IClassFixture<PortalFixture>, IDisposable
 {
     readonly login form = new login();
+
+    public LoginTests()
+    {
+        zennevio.MSMclass.USER = zennevio.MSMclass.USERID = zennevio.MSMclass.USERHT = zennevio.MSMclass.clientqxz = zennevio.MSMclass.cookie = "";
+        form.Show();
+    }
 
     public void Dispose()
     {
@@ -36,7 +50,6 @@ public class LoginTests : IDisposable
     [Fact]
     public void CancelEndsTheProgram()
     {
-        form.Show();
         Field<Button>("buttonX1").PerformClick();
         Assert.Empty(Application.OpenForms);
     }
@@ -44,7 +57,6 @@ public class LoginTests : IDisposable
     [Fact]
     public void TheWindowFollowsTheMouseWhileTheLeftButtonIsDown()
     {
-        form.Show();
         Mouse("OnMouseDown", MouseButtons.Left);
         Cursor.Position = new Point(300, 300);
         Mouse("OnMouseMove", MouseButtons.Left);
@@ -62,5 +74,100 @@ public class LoginTests : IDisposable
     {
         typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(form, new object[] { new MouseEventArgs(button, 1, 50, 40, 0) });
+    }
+
+    void Type(string user, string password)
+    {
+        Field<TextBox>("kfgldl").Text = user;
+        Field<TextBox>("kfglmm").Text = password;
+    }
+
+    static frmMain MainWindow() { return Application.OpenForms.OfType<frmMain>().SingleOrDefault(); }
+
+    // Runs the action and returns the text of the message box it shows, closing the box; null when none shows.
+    static string MessageOf(Action action)
+    {
+        string text = null;
+        Timer timer = new Timer { Interval = 50 };
+        timer.Tick += delegate
+        {
+            Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+            if (box == null) return;
+            text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            box.Close();
+        };
+        timer.Start();
+        action();
+        timer.Dispose();
+        return text;
+    }
+
+    static void Enter(TextBox box)
+    {
+        typeof(TextBox).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyPressEventArgs('\r') });
+    }
+
+    [Fact]
+    public void AGoodAccountOpensTheMainWindow()
+    {
+        Type("李四", "ls654321");
+        Assert.Null(MessageOf(() => Field<Button>("buttonX11").PerformClick()));
+        Assert.Equal("李四", zennevio.MSMclass.USER);
+        Assert.Equal("1002", zennevio.MSMclass.USERID);
+        Assert.Equal("HT2026002", zennevio.MSMclass.USERHT);
+        Assert.Equal("2", zennevio.MSMclass.clientqxz);
+        Assert.Matches("^ASPSESSIONIDSMS=[0-9A-F]+; kfglid=1002$", zennevio.MSMclass.cookie);
+        Assert.False(form.Visible);
+        Assert.Contains("李四", MainWindow().Controls[0].Text);
+        Assert.Contains("HT2026002", MainWindow().Controls[0].Text);
+    }
+
+    [Fact]
+    public void AWrongPasswordKeepsTheLoginWindow()
+    {
+        Type("zhangsan", "wrong");
+        Assert.Equal("用户名或者密码错误！", MessageOf(() => Field<Button>("buttonX11").PerformClick()));
+        Assert.True(form.Visible);
+        Assert.Null(MainWindow());
+        Assert.Equal("", zennevio.MSMclass.USER);
+    }
+
+    [Fact]
+    public void AnEmptyFieldIsToldAndNothingIsSent()
+    {
+        IWebProxy portal = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", 1);
+        try
+        {
+            Type("", "zs123456");
+            Assert.Equal("用户名不能为空", MessageOf(() => Field<Button>("buttonX11").PerformClick()));
+            Type("zhangsan", "");
+            Assert.Equal("密码不能为空", MessageOf(() => Field<Button>("buttonX11").PerformClick()));
+            Assert.Equal("", zennevio.MSMclass.cookie);
+            Assert.Null(MainWindow());
+        }
+        finally { WebRequest.DefaultWebProxy = portal; }
+    }
+
+    [Fact]
+    public void EnterMovesToThePasswordAndThenSignsIn()
+    {
+        Type("", "");
+        Assert.Equal("用户名不能为空", MessageOf(() => Enter(Field<TextBox>("kfgldl"))));
+        Type("zhangsan", "zs123456");
+        Enter(Field<TextBox>("kfgldl"));
+        Assert.True(Field<TextBox>("kfglmm").Focused);
+        Enter(Field<TextBox>("kfglmm"));
+        Assert.Equal("zhangsan", zennevio.MSMclass.USER);
+        Assert.NotNull(MainWindow());
+    }
+
+    [Fact]
+    public void ClosingTheMainWindowEndsTheProgram()
+    {
+        Type("zhangsan", "zs123456");
+        Field<Button>("buttonX11").PerformClick();
+        MainWindow().Close();
+        Assert.Empty(Application.OpenForms);
     }
 }
