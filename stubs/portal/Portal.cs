@@ -58,7 +58,7 @@ namespace portal
                 headers[line.Substring(0, line.IndexOf(':'))] = line.Substring(line.IndexOf(':') + 1).Trim();
             string path = request[1].StartsWith("/") ? request[1] : new Uri(request[1]).PathAndQuery;
             string session = SessionOf(headers.ContainsKey("Cookie") ? headers["Cookie"] : "");
-            string setCookie = null, body;
+            string status = "200 OK", setCookie = null, body;
 
             if (path == "/zennevio_reg.html" && request[0] == "GET")
                 body = "<html><head><title>注册</title></head><body><form method=post action=zennevio_reg.asp>用户名 <input name=smsxm> 密码 <input type=password name=smsm> <input type=submit value=注册></form></body></html>";
@@ -90,11 +90,11 @@ namespace portal
             }
             else
             {
-                Write(stream, "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                return;
+                status = "404 Not Found";
+                body = "";
             }
             byte[] bytes = GB2312.GetBytes(body);
-            Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=gb2312\r\nContent-Length: " + bytes.Length + "\r\n"
+            Write(stream, "HTTP/1.1 " + status + "\r\nContent-Type: text/html; charset=gb2312\r\nContent-Length: " + bytes.Length + "\r\n"
                 + (setCookie == null ? "" : "Set-Cookie: " + setCookie + "\r\n") + "Connection: close\r\nProxy-Connection: close\r\n\r\n");
             stream.Write(bytes, 0, bytes.Length);
         }
