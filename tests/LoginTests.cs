@@ -3,7 +3,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using client;
 using Xunit;
@@ -123,13 +125,46 @@ public class LoginTests : IClassFixture<PortalFixture>, IDisposable
     }
 
     [Fact]
-    public void AWrongPasswordKeepsTheLoginWindow()
+    public void AWrongPasswordOrAnErrorPageKeepsTheLoginWindow()
     {
         Type("zhangsan", "wrong");
         Assert.Equal("用户名或者密码错误！", MessageOf(() => Field<Button>("buttonX11").PerformClick()));
         Assert.True(form.Visible);
         Assert.Null(MainWindow());
         Assert.Equal("", zennevio.MSMclass.USER);
+
+        IWebProxy portal = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ErrorPageServer());
+        try
+        {
+            Type("zhangsan", "zs123456");
+            Assert.Equal("用户名或者密码错误！", MessageOf(() => Field<Button>("buttonX11").PerformClick()));
+            Assert.True(form.Visible);
+            Assert.Null(MainWindow());
+        }
+        finally { WebRequest.DefaultWebProxy = portal; }
+    }
+
+    // A server that answers every request with a page that holds neither the portal's alert nor its sign-in reply; returns its port.
+    static int ErrorPageServer()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        new System.Threading.Thread(() =>
+        {
+            while (true)
+                using (TcpClient client = server.AcceptTcpClient())
+                {
+                    StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                    int length = 0;
+                    for (string line = reader.ReadLine(); line != ""; line = reader.ReadLine())
+                        if (line.StartsWith("Content-Length:")) length = int.Parse(line.Substring(15));
+                    reader.ReadBlock(new char[length], 0, length);
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 28\r\nSet-Cookie: ASPSESSIONIDSMS=1; path=/\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n<h1>Service Unavailable</h1>");
+                    client.GetStream().Write(reply, 0, reply.Length);
+                }
+        }) { IsBackground = true }.Start();
+        return ((IPEndPoint)server.LocalEndpoint).Port;
     }
 
     [Fact]

@@ -236,7 +236,7 @@ namespace client
                     kkkn1 = kkkn1.Replace(")", "");
                     kkkn1 = kkkn1.Replace("'", "");
 
-                    if (kkkn1 != "温馨小提示：登录失败！")
+                    if (kkkn1 != "温馨小提示：登录失败！" && zennevio.MSMclass.USER != "")
                     {
                         frmMain f = new frmMain();
                         f.Show();
