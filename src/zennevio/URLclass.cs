@@ -105,7 +105,7 @@ namespace zennevio
                 sr = new StreamReader(instream, encoding);
                 char[] cbuffer = new char[1024];
                 int bytes = sr.Read(cbuffer, 0, 1024);
-                htmlContent = null;
+                htmlContent = "";
                 while (bytes > 0)
                 {
                     htmlContent += new string(cbuffer, 0, bytes);
