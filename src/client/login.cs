@@ -204,39 +204,39 @@ namespace client
                 {
 
 
-                    string EncKr = HttpUtility.UrlEncode(kfgldl.Text, System.Text.Encoding.GetEncoding("GB2312"));
+                    string EncUser = HttpUtility.UrlEncode(kfgldl.Text, System.Text.Encoding.GetEncoding("GB2312"));
                     string EncPwd = HttpUtility.UrlEncode(kfglmm.Text, System.Text.Encoding.GetEncoding("GB2312"));
 
                     string URL1 = zennevio.MSMclass.URL + "/sms-logindl.asp?web=web";
-                    string postString1 = "smsxm=" + EncKr + "&smsm=" + EncPwd;
-                    string kkk1 = zennevio.URLclass.GetHtml(URL1, out aspcookie);
+                    string postString1 = "smsxm=" + EncUser + "&smsm=" + EncPwd;
+                    zennevio.URLclass.GetHtml(URL1, out aspcookie);
 
 
 
-                    string kkkn1 = zennevio.URLclass.PostPage(URL1, postString1, aspcookie, zennevio.MSMclass.URL, out cookieHeader);
+                    string reply = zennevio.URLclass.PostPage(URL1, postString1, aspcookie, zennevio.MSMclass.URL, out cookieHeader);
 
                     Regex reg0 = new Regex(@"clientqx=(?<key>.*?)&", RegexOptions.IgnoreCase);
-                    Match m0 = reg0.Match(kkkn1);
+                    Match m0 = reg0.Match(reply);
                     zennevio.MSMclass.clientqxz= m0.Groups["key"].Value;
 
                     zennevio.MSMclass.cookie = cookieHeader;
 
-                    string str8 = "kfglid=(?<userid>.*?)&kfgldl=(?<user>.*?)&kfglqyh=(?<useryh>.*?)&";
-                    foreach (Match match in Regex.Matches(kkkn1, str8))
+                    string userPattern = "kfglid=(?<userid>.*?)&kfgldl=(?<user>.*?)&kfglqyh=(?<useryh>.*?)&";
+                    foreach (Match match in Regex.Matches(reply, userPattern))
                     {
                         zennevio.MSMclass.USER = match.Groups["user"].Value;
                         zennevio.MSMclass.USERID = match.Groups["userid"].Value;
                         zennevio.MSMclass.USERHT = match.Groups["useryh"].Value;
                     }
                     Regex reg1 = new Regex(@"alert((?<key>.*?));", RegexOptions.IgnoreCase);
-                    Match m = reg1.Match(kkkn1);
-                    kkkn1 = m.Groups["key"].Value;
-                    kkkn1 = kkkn1.Replace("\"", "");
-                    kkkn1 = kkkn1.Replace("(", "");
-                    kkkn1 = kkkn1.Replace(")", "");
-                    kkkn1 = kkkn1.Replace("'", "");
+                    Match m = reg1.Match(reply);
+                    reply = m.Groups["key"].Value;
+                    reply = reply.Replace("\"", "");
+                    reply = reply.Replace("(", "");
+                    reply = reply.Replace(")", "");
+                    reply = reply.Replace("'", "");
 
-                    if (kkkn1 != "温馨小提示：登录失败！" && zennevio.MSMclass.USER != "")
+                    if (reply != "温馨小提示：登录失败！" && zennevio.MSMclass.USER != "")
                     {
                         frmMain f = new frmMain();
                         f.Show();
@@ -253,7 +253,7 @@ namespace client
 
         private void kfglmm_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 this.buttonX11_Click(sender, e);
             }
@@ -261,7 +261,7 @@ namespace client
 
         private void kfgldl_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 if (kfgldl.Text == "")
                 {
