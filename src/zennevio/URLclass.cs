@@ -13,9 +13,9 @@ namespace zennevio
         static private string FrequentAccess = "经常访问";
         static private int SplitTime = 3000;                
 
-        internal class AcceptAllCertificatePolicy : ICertificatePolicy
+        internal class ValidCertificatePolicy : ICertificatePolicy
         {
-            public AcceptAllCertificatePolicy()
+            public ValidCertificatePolicy()
             {
             }
             public bool CheckValidationResult(
@@ -171,7 +171,7 @@ namespace zennevio
 
             httpWReq.Referer = referurl;
 
-            ServicePointManager.CertificatePolicy = new AcceptAllCertificatePolicy();
+            ServicePointManager.CertificatePolicy = new ValidCertificatePolicy();
 
 
 
