@@ -165,8 +165,6 @@ namespace zennevio
 
             httpWReq.ContentType = "application/x-www-form-urlencoded";
 
-            httpWReq.CookieContainer = myCookieContainer;
-
             httpWReq.ContentLength = data.Length;
 
             httpWReq.Referer = referurl;
@@ -187,15 +185,7 @@ namespace zennevio
 
             Stream stream = response.GetResponseStream();
 
-            StreamReader reader = new StreamReader(stream, Encoding.Default);
-
-
-
-            response = httpWReq.GetResponse() as HttpWebResponse;
-
-            stream = response.GetResponseStream();
-
-            reader = new StreamReader(stream, Encoding.GetEncoding("gb2312"));
+            StreamReader reader = new StreamReader(stream, Encoding.GetEncoding("gb2312"));
 
             string result = reader.ReadToEnd();
 
